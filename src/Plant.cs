@@ -41,6 +41,7 @@ public class Plant : MonoBehaviour
 
     //设置子弹使用开关
     private GameObject bulletUsed;
+    private Queue<GameObject> firedBullets = new Queue<GameObject>(); //等待停下的子弹
 
     public float ThrowSpeed = 1f;
 
@@ -247,8 +248,9 @@ public class Plant : MonoBehaviour
         }
     }
 
-    private void StopGameObject(GameObject bulletObj)
+    private void StopGameObject()
     {
+        GameObject bulletObj = firedBullets.Dequeue();
         Rigidbody2D temp = bulletObj.GetComponent<Rigidbody2D>();
         temp.velocity = new Vector3(0f, 0f, 0f);
     }
@@ -263,6 +265,7 @@ public class Plant : MonoBehaviour
             int num = Random.Range(-20, 20) * k;
             GameObject bullet1 = Instantiate(bulletUsed, this.transform.position, Quaternion.Euler(this.transform.eulerAngles + new Vector3(0, 0, num)));
             bullet1.transform.Translate(this.transform.up * Random.Range(1, 5) * Time.deltaTime, Space.World);
+            firedBullets.Enqueue(bullet1);
             Invoke("StopGameObject", 0.4f * Random.Range(1f, 2f));
         }
     }
