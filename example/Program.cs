@@ -52,6 +52,11 @@ public static class Program
                 Run(level, 1);
             }
             Console.WriteLine(plant.plantType + " broke at " + Time.time.ToString("0.00") + " s");
+            GameObject[] bullets = Array.FindAll(GameObject.FindGameObjectsWithTag("Bullet"), b => b.GetComponent<Bullet>().bulletType == plant.plantType);
+            if (bullets.Length > 0)
+            {
+                Console.WriteLine(plant.plantType + " bullets at rest: " + Array.FindAll(bullets, b => b.GetComponent<Rigidbody2D>().velocity.magnitude == 0f).Length + " of " + bullets.Length);
+            }
         }
 
         if (level.manager.winPanel.activeSelf)

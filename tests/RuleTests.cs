@@ -53,12 +53,12 @@ public class RuleTests : LevelTest
     }
 
     [Fact]
-    public void GroundHurtsByThePigsOwnType()
+    public void GroundBulletAndCapDamageByTagAndPigType()
     {
         Level level = new Level();
-        Pig pig = level.AddPig("Pig", "Pig", 10f, 2f, 100f);
-        Pig mood = level.AddPig("Mood", "Mood", 14f, 2f, 100f, false);
-        Pig egg = level.AddPig("Egg", "Egg", 18f, 2f, 100f, false);
+        Pig pig = level.AddPig("Pig", "Pig", 10f, 2f, 1000f);
+        Pig mood = level.AddPig("Mood", "Mood", 14f, 2f, 1000f, false);
+        Pig egg = level.AddPig("Egg", "Egg", 18f, 2f, 1000f, false);
         level.Step();
         foreach (Pig fallen in new[] { pig, mood, egg })
         {
@@ -67,16 +67,7 @@ public class RuleTests : LevelTest
         Assert.Equal(3f, Damage(pig, level.ground), 3);
         Assert.Equal(4.5f, Damage(mood, level.ground), 3);
         Assert.Equal(2.25f, Damage(egg, level.ground), 3);
-    }
 
-    [Fact]
-    public void BulletsAndCapsDealFixedDamage()
-    {
-        Level level = new Level();
-        Pig pig = level.AddPig("Pig", "Pig", 10f, 2f, 1000f);
-        Pig mood = level.AddPig("Mood", "Mood", 14f, 2f, 1000f, false);
-        Pig egg = level.AddPig("Egg", "Egg", 18f, 2f, 1000f, false);
-        level.Step();
         Assert.Equal(21f, Damage(pig, BulletOf("PeaShooter")), 3);
         Assert.Equal(3.45f, Damage(pig, BulletOf("SunFlower")), 3);
         Assert.Equal(0f, Damage(pig, Mover("Cap", 1f, 5f)), 3);
