@@ -10,7 +10,6 @@ public class Pig : MonoBehaviour
     //血量
     public float pigBlood = 50f;
     public float hurtBlood = 25f;
-    private float weightNum = 0.5f;
 
     private bool isHurt = false; //是否受伤
     private bool isSkilled = false; //是否使用技能
@@ -62,8 +61,8 @@ public class Pig : MonoBehaviour
             // The three spinning objects are not parented to this pig, so Dead has to destroy them
             // itself.
             GameObject g1 = Instantiate(skillObjects[0], transform.position + new Vector3(0f, 2f, 0f), Quaternion.Euler(transform.eulerAngles + new Vector3(0f, 0f, -90f)));
-            GameObject g2 = Instantiate(skillObjects[1], transform.position + new Vector3(Mathf.Cos(60f) * 2, -1f, 0f), Quaternion.Euler(transform.eulerAngles + new Vector3(0f, 0f, -90f)));
-            GameObject g3 = Instantiate(skillObjects[2], transform.position + new Vector3(Mathf.Cos(60f) * -2, -1f, 0f), Quaternion.Euler(transform.eulerAngles + new Vector3(0f, 0f, -90f)));
+            GameObject g2 = Instantiate(skillObjects[1], transform.position + new Vector3(Mathf.Cos(60f * Mathf.Deg2Rad) * 2, -1f, 0f), Quaternion.Euler(transform.eulerAngles + new Vector3(0f, 0f, -90f)));
+            GameObject g3 = Instantiate(skillObjects[2], transform.position + new Vector3(Mathf.Cos(60f * Mathf.Deg2Rad) * -2, -1f, 0f), Quaternion.Euler(transform.eulerAngles + new Vector3(0f, 0f, -90f)));
             skillObjs.Add(g1);
             skillObjs.Add(g2);
             skillObjs.Add(g3);
@@ -115,6 +114,7 @@ public class Pig : MonoBehaviour
     {
         float relativeVelocity = collision.relativeVelocity.magnitude; //获得撞击速度的绝对值
         Rigidbody2D benimpactTransform2D = collision.rigidbody;
+        float weightNum = 0.5f;
         string colliderTag = "";
         if (collision.transform.tag!= null)
         {
@@ -174,9 +174,8 @@ public class Pig : MonoBehaviour
                     {
                         if (benimpactTransform2D.mass > 0)
                         {
-                            // weightNum is a field, so it keeps its last value whenever the other
-                            // body has no Rigidbody2D or zero mass. The divisors below then apply
-                            // to that carried-over value.
+                            // weightNum stays 0.5 whenever the other body has no Rigidbody2D or
+                            // zero mass.
                             weightNum = benimpactTransform2D.mass;
                         }
                     }
@@ -199,7 +198,7 @@ public class Pig : MonoBehaviour
             }
 
 
-            // These divisors are chosen by this pig's own pigType. A carried weight of 3 becomes
+            // These divisors are chosen by this pig's own pigType. A weight of 3 becomes
             // 0.5 for most pigs, 0.75 for Mood and 0.375 for Egg.
             if (colliderTag == "Ground") //防止地面伤害太大
             {

@@ -38,6 +38,7 @@ public class Plant : MonoBehaviour
     private bool moveThis = false;
     private bool isSurprise = false;
     private bool isGround = false;
+    private bool isDestroyQueued = false; //落地后的销毁只安排一次
 
     //设置子弹使用开关
     private GameObject bulletUsed;
@@ -129,8 +130,9 @@ public class Plant : MonoBehaviour
             }
         }
 
-        if (flied == 2)
+        if (flied == 2 && !isDestroyQueued)
         {
+            isDestroyQueued = true;
             if(plantType == "BullNut")
             {
                 Invoke("DestroySelf", 4f);

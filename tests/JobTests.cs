@@ -183,9 +183,9 @@ public class JobTests : LevelTest
         Assert.Equal(2, plant.flied);
         Run(level, 2.9f);
         Assert.False(plant == null);
-        Run(level, 0.2f);
+        Engine.Frame(0.2f); // one slow frame
         Assert.True(plant == null);
-        Assert.True(Exists("boom(Clone)"));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == "boom(Clone)");
         Assert.Equal(level.middlePos.position.x, next.transform.position.x);
         Assert.InRange(Camera.main.transform.position.x, 12f, 13.5f);
     }

@@ -65,6 +65,7 @@ public class RuleTests : LevelTest
             Body(fallen).velocity = new Vector2(0f, -12f);
         }
         Assert.Equal(3f, Damage(pig, level.ground), 3);
+        Assert.Equal(3f, Damage(pig, level.ground), 3); // a second bounce weighs the same
         Assert.Equal(4.5f, Damage(mood, level.ground), 3);
         Assert.Equal(2.25f, Damage(egg, level.ground), 3);
 

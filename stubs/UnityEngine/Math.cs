@@ -149,6 +149,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float Rad2Deg = 180f / MathF.PI;
+        public const float Deg2Rad = MathF.PI / 180f;
 
         public static float Cos(float f)
         {
