@@ -113,7 +113,7 @@ public class Pig : MonoBehaviour
     private void OnCollisionEnter2D(Collision2D collision)
     {
         float relativeVelocity = collision.relativeVelocity.magnitude; //获得撞击速度的绝对值
-        Rigidbody2D benimpactTransform2D = collision.rigidbody;
+        Rigidbody2D otherRigidbody2D = collision.rigidbody;
         float weightNum = 0.5f;
         string colliderTag = "";
         if (collision.transform.tag!= null)
@@ -127,7 +127,7 @@ public class Pig : MonoBehaviour
             || colliderTag == "Mood" || colliderTag == "Cap" || colliderTag == "Egg")
         {
             //计算伤害部分
-            if (null != benimpactTransform2D)
+            if (null != otherRigidbody2D)
             {
                 if (colliderTag == "Plant")
                 {
@@ -165,34 +165,34 @@ public class Pig : MonoBehaviour
 
                     if (planttemp.plantType == "BullNut")
                     {
-                        float massTemp = benimpactTransform2D.mass;
+                        float massTemp = otherRigidbody2D.mass;
                         float newMass = massTemp / 2f; //设定减免伤害
                         // For BullNut the weight is mass * mass / 2. Mass 3 gives 4.5.
                         weightNum = massTemp * newMass;
                     }
                     else
                     {
-                        if (benimpactTransform2D.mass > 0)
+                        if (otherRigidbody2D.mass > 0)
                         {
                             // weightNum stays 0.5 whenever the other body has no Rigidbody2D or
                             // zero mass.
-                            weightNum = benimpactTransform2D.mass;
+                            weightNum = otherRigidbody2D.mass;
                         }
                     }
 
                     //在制作水桶的时候，被猪或者炮弹碰到导致停止土豆。
                     if(pigType == "BucketPig" && isDoingCreateBucket)
                     {
-                        benimpactTransform2D.velocity = new Vector2(0f, 0f);
+                        otherRigidbody2D.velocity = new Vector2(0f, 0f);
                         relativeVelocity = 0f;
                     }
 
                 }
                 else
                 {
-                    if (benimpactTransform2D.mass > 0)
+                    if (otherRigidbody2D.mass > 0)
                     {
-                        weightNum = benimpactTransform2D.mass;
+                        weightNum = otherRigidbody2D.mass;
                     }
                 }
             }
@@ -345,7 +345,7 @@ public class Pig : MonoBehaviour
             }
         }else if (colliderTag == "Pig" || colliderTag == "SuperPig" || colliderTag == "SoldierPig")
         {
-            if(null != benimpactTransform2D)
+            if(null != otherRigidbody2D)
             {
                 // An Egg is removed 0.1 s after touching a pig that has a Rigidbody2D.
                 if(pigType == "Egg")

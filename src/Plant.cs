@@ -449,8 +449,6 @@ public class Plant : MonoBehaviour
 
     private void OnCollisionEnter2D(Collision2D collision)
     {
-        float relativeVelocity = collision.relativeVelocity.magnitude; //获得撞击速度的绝对值
-        Rigidbody2D benimpactTransform2D = collision.rigidbody;
         string colliderTag = "";
         if (collision.transform.tag != null)
         {
