@@ -487,16 +487,16 @@ public class Pig : MonoBehaviour
                 }
             }
 
-            float recoveryNum = Random.Range(1f, 1.35f); //系数
+            float jumpFactor = Random.Range(1f, 1.35f); //系数
             if (isLeft)
             {
                 // The pig jumps toward the bang's side with a random factor k from 1 up to 1.35.
                 // With k = 1.2 and the bang on the left, the velocity is (-1.2, 12).
-                rb.velocity = new Vector3(-0.25f, 2.5f, 0f) * 4f * recoveryNum;
+                rb.velocity = new Vector3(-0.25f, 2.5f, 0f) * 4f * jumpFactor;
             }
             else
             {
-                rb.velocity = new Vector3(0.25f, 2.5f, 0f) * 4f * recoveryNum;
+                rb.velocity = new Vector3(0.25f, 2.5f, 0f) * 4f * jumpFactor;
             }
        
         }else if(pigType == "BucketPig")
@@ -526,11 +526,11 @@ public class Pig : MonoBehaviour
                     //水桶的比例设置
                     bucketObj.transform.parent = goArr[randomIndex].transform;
 
-                    Vector3 bucketIma = goArr[randomIndex].transform.localScale;
-                    Vector3 bucketObjIma = bucketObj.transform.localScale;
+                    Vector3 targetScale = goArr[randomIndex].transform.localScale;
+                    Vector3 bucketScale = bucketObj.transform.localScale;
                     // The bucket scales with the target. A target scaled 0.48 halves the prefab's
                     // scale.
-                    bucketObj.transform.localScale = bucketObjIma * (bucketIma.x / 0.96f);
+                    bucketObj.transform.localScale = bucketScale * (targetScale.x / 0.96f);
 
                     //克隆出来的Prefab随机生成目标猪
                     goArr[randomIndex].tag = "SoldierPig";

@@ -226,16 +226,16 @@ public class Plant : MonoBehaviour
             AudioPlay(AttackMusic.clip);
         }else if(plantType == "BullNut")
         {
-            float recoveryNum = Random.Range(2.2f, 2.8f);
+            float growFactor = Random.Range(2.2f, 2.8f);
 
             if (isSurprise)
             {
-                recoveryNum = 8f; //如果触发了惊喜，那么直接赋值N倍的大小
+                growFactor = 8f; //如果触发了惊喜，那么直接赋值N倍的大小
             }
             // Normally k is between 2.2 and 2.8, giving scale 1.1 to 1.4 and mass times 3.3 to
             // 4.2. The surprise uses k = 8, giving scale 4 and mass times 12.
-            this.transform.localScale = new Vector3(0.5f * recoveryNum , 0.5f * recoveryNum , 0.5f * recoveryNum );
-            rb.mass *= recoveryNum * 1.5f;
+            this.transform.localScale = new Vector3(0.5f * growFactor , 0.5f * growFactor , 0.5f * growFactor );
+            rb.mass *= growFactor * 1.5f;
 
             AudioPlay(AttackMusic.clip);
 
@@ -264,8 +264,8 @@ public class Plant : MonoBehaviour
         for (int k = 0; k < Random.Range(3, 4); k++)
         {
             //创建子弹，子弹的移动本体有转动效果，创建出来的时候可以直接向飞行方向垂直射出
-            int num = Random.Range(-20, 20) * k;
-            GameObject bullet1 = Instantiate(bulletUsed, this.transform.position, Quaternion.Euler(this.transform.eulerAngles + new Vector3(0, 0, num)));
+            int angleOffset = Random.Range(-20, 20) * k;
+            GameObject bullet1 = Instantiate(bulletUsed, this.transform.position, Quaternion.Euler(this.transform.eulerAngles + new Vector3(0, 0, angleOffset)));
             bullet1.transform.Translate(this.transform.up * Random.Range(1, 5) * Time.deltaTime, Space.World);
             firedBullets.Enqueue(bullet1);
             Invoke("StopGameObject", 0.4f * Random.Range(1f, 2f));
@@ -316,16 +316,16 @@ public class Plant : MonoBehaviour
 
         isClick = true;
         //得到被点击的Platform的x值
-        float num1 = - Camera.main.ScreenToWorldPoint(Input.mousePosition).x;
-        float num2 = maxDis;
+        float negatedMouseX = - Camera.main.ScreenToWorldPoint(Input.mousePosition).x;
+        float grabRange = maxDis;
 
         if (collider2D.radius == 0)
         {
-            num2 = collider2D.radius;
+            grabRange = collider2D.radius;
         }
-        // Both sides are negated, which is the same as the mouse x lying within num2 of the sling
-        // centre's x.
-        if (num1 > -middlePos.position.x - num2 && num1 < -middlePos.position.x + num2)
+        // Both sides are negated, which is the same as the mouse x lying within grabRange of the
+        // sling centre's x.
+        if (negatedMouseX > -middlePos.position.x - grabRange && negatedMouseX < -middlePos.position.x + grabRange)
         {
             AudioPlay(select.clip);
             moveThis = true;
@@ -504,31 +504,31 @@ public class Plant : MonoBehaviour
         Vector3 direction = this.middlePos.position - this.transform.position;
 
         //设定40次点
-        int num = 40;
+        int pointCount = 40;
 
-        Vector3[] poristions = new Vector3[num + 1];
-        poristions[0] = transform.position;
+        Vector3[] positions = new Vector3[pointCount + 1];
+        positions[0] = transform.position;
 
         // This uses the same velocity formula as Fly, so the preview follows the real launch.
         Vector3 v1 = new Vector3(direction.x, direction.y, direction.z) * flyNum * ThrowSpeed;
 
         //循环计算 "x = 速度 * t              y = 重力加速度 * t^2 / 2     Physics.gravity跟随环境的重力加速度  运动的力学公式"
 
-        for (int i = 1; i < num; i++)
+        for (int i = 1; i < pointCount; i++)
         {
             //Time.fixedDeltaTime 转化成时间频率
             float temp = i * Time.fixedDeltaTime;//速度 * t；
             // Each step is one fixed timestep. At 0.02 s, 40 steps cover 0.8 s.
-            poristions[i] = poristions[0] + v1 * temp + 0.5f * Physics.gravity * Mathf.Pow(temp, 2);
+            positions[i] = positions[0] + v1 * temp + 0.5f * Physics.gravity * Mathf.Pow(temp, 2);
         }
 
         // Only points 5 to 39 are drawn, 35 in all, which leaves a gap next to the plant.
-        TrajectoryLineRenderer.positionCount = num - 5;
+        TrajectoryLineRenderer.positionCount = pointCount - 5;
 
         //将点赋给线条渲染器
-        for (int i = 5; i < num; i++)
+        for (int i = 5; i < pointCount; i++)
         {
-            TrajectoryLineRenderer.SetPosition(i - 5, poristions[i]);
+            TrajectoryLineRenderer.SetPosition(i - 5, positions[i]);
         }
 
     }
