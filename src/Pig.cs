@@ -72,7 +72,6 @@ public class Pig : MonoBehaviour
 
             // collider2D is only fetched in Start, which runs after Awake, so it must already be
             // set on the public field here.
-            float radius = collider2D.radius;
 
             // Random.Range with ints excludes the upper bound, so the side is 0 or 1 with equal
             // chance.
@@ -512,9 +511,7 @@ public class Pig : MonoBehaviour
             
             if(goArr != null && goArr.Length != 0)
             {
-                int goLen = goArr.Length;
-
-                int randomIndex = Random.Range(0, goLen);
+                int randomIndex = Random.Range(0, goArr.Length);
 
                 if (null != goArr[randomIndex])
                 {

@@ -197,10 +197,9 @@ public class Plant : MonoBehaviour
 
     private void MoveCamera()
     {
-        float temp = this.transform.position.x;
         // x is clamped to between -3.2 and 13.5.
         Camera.main.transform.position = Vector3.Lerp(Camera.main.transform.position,
-            new Vector3(Mathf.Clamp(temp, -3.2f, 13.5f), 
+            new Vector3(Mathf.Clamp(this.transform.position.x, -3.2f, 13.5f), 
             Camera.main.transform.position.y, Camera.main.transform.position.z), 3.25f * Time.deltaTime);
     }
 
@@ -253,8 +252,7 @@ public class Plant : MonoBehaviour
     private void StopGameObject()
     {
         GameObject bulletObj = firedBullets.Dequeue();
-        Rigidbody2D temp = bulletObj.GetComponent<Rigidbody2D>();
-        temp.velocity = new Vector3(0f, 0f, 0f);
+        bulletObj.GetComponent<Rigidbody2D>().velocity = new Vector3(0f, 0f, 0f);
     }
 
     private void SunShine()
@@ -510,7 +508,7 @@ public class Plant : MonoBehaviour
         positions[0] = transform.position;
 
         // This uses the same velocity formula as Fly, so the preview follows the real launch.
-        Vector3 v1 = new Vector3(direction.x, direction.y, direction.z) * flyNum * ThrowSpeed;
+        Vector3 velocity = direction * flyNum * ThrowSpeed;
 
         //循环计算 "x = 速度 * t              y = 重力加速度 * t^2 / 2     Physics.gravity跟随环境的重力加速度  运动的力学公式"
 
@@ -519,7 +517,7 @@ public class Plant : MonoBehaviour
             //Time.fixedDeltaTime 转化成时间频率
             float temp = i * Time.fixedDeltaTime;//速度 * t；
             // Each step is one fixed timestep. At 0.02 s, 40 steps cover 0.8 s.
-            positions[i] = positions[0] + v1 * temp + 0.5f * Physics.gravity * Mathf.Pow(temp, 2);
+            positions[i] = positions[0] + velocity * temp + 0.5f * Physics.gravity * Mathf.Pow(temp, 2);
         }
 
         // Only points 5 to 39 are drawn, 35 in all, which leaves a gap next to the plant.
