@@ -70,7 +70,7 @@ public abstract class LevelTest
 }
 
 /// <summary>
-/// One test a job of shared/JOBS.md, through the game's classes as the level's scene joins them.
+/// One test a job of the game, through the game's classes as the level's scene joins them.
 /// </summary>
 public class JobTests : LevelTest
 {
